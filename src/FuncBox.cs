@@ -6,7 +6,7 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Shapes;
 using System.Windows.Input;
-using GUIGraph;
+using static PostPros.GUIGraph;
 
 namespace PostPros
 {
