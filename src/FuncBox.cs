@@ -268,6 +268,13 @@ namespace PostPros
 
         private void onMouseDown(MouseButtonEventArgs e)
         {
+            // A right click on the header removes the box and its links.
+            if (e.ChangedButton == MouseButton.Right)
+            {
+                e.Handled = true;
+                MainWindow.Graph.RemoveFuncBox(MainWindow.Graph.GraphFuncFromFuncBox(this));
+                return;
+            }
             // The grab point inside the box is kept so the box moves with the cursor rather than
             // jumping to it.
             dragOffset = e.GetPosition(Box);
