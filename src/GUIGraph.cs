@@ -106,9 +106,10 @@ namespace PostPros
                 // Determine if a previous connection was removed and in that case re-add it
                 if (validity.Item2 != null)
                 {
-                    // The replaced link goes back into Connections only. Its Path was taken off
-                    // the canvas above and is not re-inserted here.
+                    // The replaced link goes back into Connections, and its Path back on the
+                    // canvas beneath the boxes.
                     Connections.Add(validity.Item2);
+                    MainWindow.Canvas.Children.Insert(0, validity.Item2.GUIConn.Path);
                 }
 
                 return;
