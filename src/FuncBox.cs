@@ -196,9 +196,9 @@ namespace PostPros
             // Only while a connection is being drawn. When it snaps, the event is marked handled
             // so the canvas-level move does not override the snapped endpoint.
             grid.MouseMove += (s, e) => { if (MainWindow.CreatingConnection && onNodeMouseMove(name, true)) { e.Handled = true; } };
-            // A canvas release anywhere ends the pending connection. Each created node adds
-            // another such handler.
-            MainWindow.Canvas.MouseUp += (s, e) => onCanvasMouseUp();
+            // A release anywhere in the window ends the pending connection, after the node's own
+            // release has run. Each created node adds another such handler.
+            MainWindow.Root.MouseUp += (s, e) => onCanvasMouseUp();
             grid.MouseUp += (s, e) => onNodeReleased(name, true);
             return node;
         }
@@ -227,7 +227,7 @@ namespace PostPros
                 }
             };
             grid.MouseMove += (s, e) => { if (MainWindow.CreatingConnection && onNodeMouseMove(name, false)) { e.Handled = true; } };
-            MainWindow.Canvas.MouseUp += (s, e) => onCanvasMouseUp();
+            MainWindow.Root.MouseUp += (s, e) => onCanvasMouseUp();
             grid.MouseUp += (s, e) => onNodeReleased(name, false);
             return node;
         }

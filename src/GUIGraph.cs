@@ -312,9 +312,9 @@ namespace PostPros
 
 
         /// <summary>
-        /// This is a breadth-first walk that starts from functions with no inputs. Reaching the
-        /// same link a second time counts as a cycle. Functions are queued at most once, so a cycle
-        /// reachable only from functions that have inputs may not be seen.
+        /// This is a breadth-first walk that starts from functions that no link feeds. A function
+        /// is queued once every link into it has been visited. A link that is never visited lies
+        /// on a cycle or after one, so any such link counts as a cycle.
         /// </summary>
         private bool hasCycle()
         {
@@ -323,9 +323,8 @@ namespace PostPros
 
             foreach (GraphFunc func in FuncBoxes)
             {
-                // This tests whether a function has zero input ports, not zero connected inputs. A
-                // graph with no source functions starts from an empty queue and reports no cycle.
-                if (func.Input.Count == 0)
+                // Functions with no connected inputs start the walk.
+                if (getIncomingConnectionsTo(func).Length == 0)
                 {
                     queue.Add(func);
                 }
@@ -344,22 +343,14 @@ namespace PostPros
                     // For each conn
                     foreach (GraphConnection conn in getOutgoingConnectionsFrom(funcBox))
                     {
-                        // Determine there's a cycle
-                        if (visitedConnections.Contains(conn))
-                        {
-                            return true;
-                        }
-                        else
-                        {
-                            // Otherwise, mark new conn as visited and add its input
-                            visitedConnections.Add(conn);
-                            var newFunc = conn.InputNode.Parent;
+                        // Mark conn as visited and add its input once all links into it are visited
+                        visitedConnections.Add(conn);
+                        var newFunc = conn.InputNode.Parent;
 
-                            if (!newQueue.Contains(newFunc) && !visited.Contains(newFunc))
-                            {
-                                newQueue.Add(newFunc);
-                                visited.Add(newFunc);
-                            }
+                        if (!newQueue.Contains(newFunc) && !visited.Contains(newFunc) && getIncomingConnectionsTo(newFunc).All(c => visitedConnections.Contains(c)))
+                        {
+                            newQueue.Add(newFunc);
+                            visited.Add(newFunc);
                         }
                     }
                 }
@@ -367,7 +358,8 @@ namespace PostPros
                 queue = newQueue;
             } while (queue.Count > 0);
 
-            return false;
+            // Determine there's a cycle
+            return visitedConnections.Count != Connections.Count;
         }
 
 
@@ -398,13 +390,13 @@ namespace PostPros
             // For each func box
             do
             {
-                // The outer do/while runs until every function has been marked visited. A single
-                // pass over FuncBoxes visits them all, so it runs once. Functions are handled in
-                // list order, not in link order, so a downstream box may compute its outputs
-                // before its inputs have been narrowed.
+                // The outer do/while runs until every function has been marked visited. A function
+                // is handled only once every function that feeds it has been visited, so its
+                // inputs are narrowed before it computes its outputs. AddConnection keeps loops
+                // out of the graph, so every pass visits at least one more function.
                 foreach (var funcBox in FuncBoxes)
                 {
-                    if (!visited.Contains(funcBox))
+                    if (!visited.Contains(funcBox) && getIncomingConnectionsTo(funcBox).All(conn => visited.Contains(conn.OutputNode.Parent)))
                     {
                         // Reset output node types
                         var outputTypes = funcBox.Func.GetOutputTypes();
