@@ -30,6 +30,8 @@ namespace PostPros
         private StackPanel userPanel;
         private bool beingDragged = false;
         private Point dragOffset;
+        private MouseEventHandler rootMouseMove;
+        private MouseButtonEventHandler rootMouseUp;
 
         private readonly object titleTag = "title";
 
@@ -62,7 +64,7 @@ namespace PostPros
             innerGrid.RowDefinitions.Add(new RowDefinition());
 
             // MinHeight starts at header plus node row. Later it grows by the height the user
-            // controls ask for, and MinWidth is set again from the label widths.
+            // controls ask for, and MinWidth is set again from the label and control widths.
             var outerGrid = new Grid() { Width = size.Width, Height = size.Height, MinWidth = 100, MinHeight = headerHeight + centerSegmentHeight };
             Canvas.SetLeft(outerGrid, topLeft.X);
             Canvas.SetTop(outerGrid, topLeft.Y);
@@ -107,9 +109,13 @@ namespace PostPros
             cornerCover.MouseDown += (s, e) => onMouseDown(e);
             label.MouseDown += (s, e) => onMouseDown(e);
             // Move and up are watched on the root, not the header, so dragging continues when the
-            // cursor leaves the header. Each box adds its own handlers there.
-            MainWindow.Root.MouseMove += (s, e) => onMouseMove(e);
-            MainWindow.Root.MouseUp += (s, e) => onMouseUp(e);
+            // cursor leaves the header. Each box adds its own handlers there once, and
+            // RemoveRootHandlers takes them off when the box is removed. A release anywhere in the
+            // window also ends a pending connection, after a node's own release has run.
+            rootMouseMove = (s, e) => onMouseMove(e);
+            rootMouseUp = (s, e) => { onMouseUp(e); onCanvasMouseUp(); };
+            MainWindow.Root.MouseMove += rootMouseMove;
+            MainWindow.Root.MouseUp += rootMouseUp;
 
             var stackPanel = new StackPanel();
             Grid.SetRow(stackPanel, 2);
@@ -156,9 +162,9 @@ namespace PostPros
             {
                 attachWidth = minBoxWidth;
             }
-            // This overwrites the MinWidth set from the user controls, so only the title and node
-            // labels bound the final width.
-            outerGrid.MinWidth = attachWidth;
+            // The title, the node labels and the width the user controls ask for bound the final
+            // width.
+            outerGrid.MinWidth = Math.Max(attachWidth, panelResult.Item2.Width);
             
             innerBox = innerGrid;
             // Inserted at index 0 so the thumbs, added earlier, stay above the box visuals and
@@ -196,9 +202,6 @@ namespace PostPros
             // Only while a connection is being drawn. When it snaps, the event is marked handled
             // so the canvas-level move does not override the snapped endpoint.
             grid.MouseMove += (s, e) => { if (MainWindow.CreatingConnection && onNodeMouseMove(name, true)) { e.Handled = true; } };
-            // A release anywhere in the window ends the pending connection, after the node's own
-            // release has run. Each created node adds another such handler.
-            MainWindow.Root.MouseUp += (s, e) => onCanvasMouseUp();
             grid.MouseUp += (s, e) => onNodeReleased(name, true);
             return node;
         }
@@ -227,7 +230,6 @@ namespace PostPros
                 }
             };
             grid.MouseMove += (s, e) => { if (MainWindow.CreatingConnection && onNodeMouseMove(name, false)) { e.Handled = true; } };
-            MainWindow.Root.MouseUp += (s, e) => onCanvasMouseUp();
             grid.MouseUp += (s, e) => onNodeReleased(name, false);
             return node;
         }
@@ -308,6 +310,11 @@ namespace PostPros
         private void onMouseUp(MouseButtonEventArgs e)
         {
             beingDragged = false;
+        }
+        public void RemoveRootHandlers()
+        {
+            MainWindow.Root.MouseMove -= rootMouseMove;
+            MainWindow.Root.MouseUp -= rootMouseUp;
         }
         private void onCanvasMouseUp()
         {

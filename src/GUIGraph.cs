@@ -168,8 +168,9 @@ namespace PostPros
             // Remove from FuncBoxes
             FuncBoxes.Remove(funcBox);
 
-            // Remove from canvas
+            // Remove from canvas, and stop the box reacting to the window's mouse events
             MainWindow.Canvas.Children.Remove(funcBox.GUIFunc.Box);
+            funcBox.GUIFunc.RemoveRootHandlers();
 
             // Type check and update colors
             typecheckAndSetConnectionColors();

@@ -142,6 +142,8 @@ namespace PostPros
                 Canvas.SetTop(templateRectangle, pos.Y);
                 templateRectangle.Width = templateRectangle.Height = 0;
                 NewFuncBoxStartPoint = pos;
+                // Captured so the release still reaches the window when it happens outside it.
+                CanvasBackgroundRect.CaptureMouse();
             }
             else if (e.ChangedButton == MouseButton.Right)
             {
@@ -157,6 +159,7 @@ namespace PostPros
                     // Taken in canvas coordinates, which move with the transform.
                     PanOffset = e.GetPosition(Canvas);
                     Cursor = Cursors.SizeAll;
+                    CanvasBackgroundRect.CaptureMouse();
                 }
             }
         }
@@ -189,6 +192,7 @@ namespace PostPros
 
         private void onWindowMouseUp(MouseButtonEventArgs e)
         {
+            CanvasBackgroundRect.ReleaseMouseCapture();
             if (CreatingFuncBox)
             {
                 CreatingFuncBox = false;

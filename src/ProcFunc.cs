@@ -189,8 +189,11 @@ namespace PostPros
                 func: (input, output, options) =>
                 {
                     // The file is loaded each time the node is processed, so a changed file on
-                    // disk shows after Reload. A missing or unreadable file throws here.
-                    PBitmap bitmap = (PBitmap)(System.Drawing.Bitmap)System.Drawing.Image.FromFile((string)options["filename"]);
+                    // disk shows after Reload. A missing or unreadable file throws here. The pixels
+                    // are copied and the loaded image disposed, so the file is not left locked.
+                    PBitmap bitmap;
+                    using (System.Drawing.Image file = System.Drawing.Image.FromFile((string)options["filename"]))
+                        bitmap = (PBitmap)(System.Drawing.Bitmap)file;
                     output["Image"].Data = bitmap;
                     // Sizes go out as float, because Number ports carry floats everywhere (Fill
                     // Image casts them back through float).
@@ -301,8 +304,8 @@ namespace PostPros
                     // The image is written on every run of the graph, not only when Save is
                     // clicked. The format follows the default of the System.Drawing Save overload
                     // with no format argument.
-                    System.Drawing.Bitmap bitmap = (System.Drawing.Bitmap)(PBitmap)input["Image"].Data;
-                    bitmap.Save((string)options["filename"]);
+                    using (System.Drawing.Bitmap bitmap = (System.Drawing.Bitmap)(PBitmap)input["Image"].Data)
+                        bitmap.Save((string)options["filename"]);
                 },
                 createControlsFunc: (funcBox) =>
                 {
@@ -382,9 +385,10 @@ namespace PostPros
                         bitmap = (System.Drawing.Bitmap)(PBitmap)input["Input"].Data;
 
                     MemoryStream memStream = new MemoryStream();
-                    // The bitmap goes through a BMP stream because WPF's BitmapImage can't take a
-                    // System.Drawing bitmap directly.
-                    bitmap.Save(memStream, System.Drawing.Imaging.ImageFormat.Bmp);
+                    // The bitmap goes through a PNG stream because WPF's BitmapImage can't take a
+                    // System.Drawing bitmap directly, and PNG keeps the alpha channel.
+                    bitmap.Save(memStream, System.Drawing.Imaging.ImageFormat.Png);
+                    bitmap.Dispose();
                     BitmapImage displayBitmap = new BitmapImage();
                     displayBitmap.BeginInit();
                     // The stream must be rewound after Save, or BitmapImage reads from the end and
@@ -490,7 +494,8 @@ namespace PostPros
 
                     // Now show the image on screen
                     MemoryStream memStream = new MemoryStream();
-                    ((System.Drawing.Bitmap)bitmap).Save(memStream, System.Drawing.Imaging.ImageFormat.Png);
+                    using (System.Drawing.Bitmap shown = bitmap)
+                        shown.Save(memStream, System.Drawing.Imaging.ImageFormat.Png);
                     BitmapImage displayBitmap = new BitmapImage();
                     displayBitmap.BeginInit();
                     memStream.Seek(0, SeekOrigin.Begin);
