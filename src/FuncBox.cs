@@ -429,13 +429,13 @@ namespace PostPros
             int index = 0;
             foreach (var key in newOutputs.Keys)
             {
-                var oldNodes = OutputNodes[key];
-                var newNodes = makeOutputNode(Box, index++, key, newOutputs[key]);
-                innerBox.Children.Remove(oldNodes.Node);
-                innerBox.Children.Add(newNodes.Node);
+                var oldNode = OutputNodes[key];
+                var newNode = makeOutputNode(Box, index++, key, newOutputs[key]);
+                innerBox.Children.Remove(oldNode.Node);
+                innerBox.Children.Add(newNode.Node);
                 // The graph is pointed at the new visual so existing connections attach to it.
-                MainWindow.Graph.ReplaceEllipseNode(oldNodes, newNodes);
-                OutputNodes[key] = newNodes;
+                MainWindow.Graph.ReplaceEllipseNode(oldNode, newNode);
+                OutputNodes[key] = newNode;
             }
         }
 

@@ -281,13 +281,10 @@ namespace PostPros
                     }
                 }
 
-                // Despite the names, "input" ends up as the output-side node and "output" as the
-                // input-side node. The Matches check below is therefore input-side type against
-                // output-side type, the reverse of the order TypeCheck uses.
-                GraphNode input = node1.IsInput ? node2 : node1;
-                GraphNode output = node1.IsInput ? node1 : node2;
+                GraphNode output = node1.IsInput ? node2 : node1;
+                GraphNode input = node1.IsInput ? node1 : node2;
 
-                if (!input.Node.Type.Matches(output.Node.Type))
+                if (!output.Node.Type.Matches(input.Node.Type))
                 {
                     return new Tuple<bool, GraphConnection>(false, null);
                 }
@@ -296,10 +293,9 @@ namespace PostPros
 
                 foreach (var conn in Connections)
                 {
-                    // conn.InputNode is compared with "output", which after the swap above holds
-                    // the input-side node. A non-null result means that input already has a link,
-                    // and the caller replaces that link.
-                    if (conn.InputNode == output)
+                    // A non-null result means that input already has a link, and the caller
+                    // replaces that link.
+                    if (conn.InputNode == input)
                     {
                         returnConn = conn;
                     }

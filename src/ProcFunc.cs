@@ -74,7 +74,7 @@ namespace PostPros
             Process = func;
             // With no controls function the node gets no controls and an extra size of zero.
             CreateControls = createControlsFunc == null ?
-                (funcBox) => { return new Tuple<IEnumerable<UIElement>, Size>(new UIElement[0], new Size(0, 0)); } : 
+                (funcInstance) => { return new Tuple<IEnumerable<UIElement>, Size>(new UIElement[0], new Size(0, 0)); } : 
                 createControlsFunc;
             // A null becomes an empty dictionary, so callers can always read DefaultOptions.
             DefaultOptions = defaultOptions == null ? new Dictionary<string, object>() : defaultOptions;
@@ -116,7 +116,7 @@ namespace PostPros
                     // Passes on the stored PColor object as it is; no new color is made.
                     output["Color"].Data = options["color"];
                 },
-                createControlsFunc: (funcBox) =>
+                createControlsFunc: (funcInstance) =>
                 {
                     Label colorLabel = new Label
                     {
@@ -140,7 +140,7 @@ namespace PostPros
                             // Converts the WPF color to a PColor so the option keeps the P-type
                             // that Process passes on.
                             var color = (PostPros.PColor)colorPicker.SelectedColor;
-                            funcBox.Options["color"] = color;
+                            funcInstance.Options["color"] = color;
                             colorLabel.Background = new System.Windows.Media.SolidColorBrush((System.Windows.Media.Color)color);
                         };
                     colorLabel.MouseDown += (s, e) =>
@@ -200,7 +200,7 @@ namespace PostPros
                     output["Width"].Data = (float)bitmap.Width;
                     output["Height"].Data = (float)bitmap.Height;
                 },
-                createControlsFunc: (funcBox) =>
+                createControlsFunc: (funcInstance) =>
                 {
                     TextBox fileName = new TextBox
                     {
@@ -219,7 +219,7 @@ namespace PostPros
                         {
                             // The filename updates on every keystroke, but nothing is reprocessed
                             // until Reload is clicked.
-                            funcBox.Options["filename"] = fileName.Text;
+                            funcInstance.Options["filename"] = fileName.Text;
                         };
                     enter.Click += (s, e) =>
                         {
@@ -251,7 +251,7 @@ namespace PostPros
                 {
                     output["Number"].Data = options["value"];
                 },
-                createControlsFunc: (funcBox) =>
+                createControlsFunc: (funcInstance) =>
                 {
                     TextBox valueBox = new TextBox
                     {
@@ -267,7 +267,7 @@ namespace PostPros
                             // last valid value is kept. Width and height fed from here can then
                             // never be negative.
                             if (float.TryParse(valueBox.Text, out value) && value >= 0)
-                                funcBox.Options["value"] = value;
+                                funcInstance.Options["value"] = value;
                         };
                     valueBox.KeyDown += (s, e) =>
                         {
@@ -307,7 +307,7 @@ namespace PostPros
                     using (System.Drawing.Bitmap bitmap = (System.Drawing.Bitmap)(PBitmap)input["Image"].Data)
                         bitmap.Save((string)options["filename"]);
                 },
-                createControlsFunc: (funcBox) =>
+                createControlsFunc: (funcInstance) =>
                 {
                     TextBox fileName = new TextBox
                     {
@@ -333,7 +333,7 @@ namespace PostPros
                         {
                             // The filename option only changes on Save, so typing alone never
                             // redirects where later runs write.
-                            funcBox.Options["filename"] = fileName.Text;
+                            funcInstance.Options["filename"] = fileName.Text;
                             enter.IsEnabled = false;
                             MainWindow.Graph.ProcessIfReady();
                         };
@@ -399,7 +399,7 @@ namespace PostPros
 
                     imageBox.Source = displayBitmap;
                 },
-                createControlsFunc: (funcBox) =>
+                createControlsFunc: (funcInstance) =>
                 {
                     Image image = new Image
                     {
@@ -504,7 +504,7 @@ namespace PostPros
 
                     imageBox.Source = displayBitmap;
                 },
-                createControlsFunc: (funcBox) =>
+                createControlsFunc: (funcInstance) =>
                 {
                     Image image = new Image
                     {
