@@ -157,7 +157,7 @@ namespace PostPros
 
             // Width needed for an input label and an output label side by side. Example: labels 40
             // and 55 wide give 5*2 + 40 + 55 = 105.
-            double attachWidth = nodeLabelSideMargin * 2 + maxInNodeLabelWidth + maxOutNodeLabelWidth + 0;
+            double attachWidth = nodeLabelSideMargin * 2 + maxInNodeLabelWidth + maxOutNodeLabelWidth;
             if (minBoxWidth > attachWidth)
             {
                 attachWidth = minBoxWidth;
@@ -473,7 +473,7 @@ namespace PostPros
 
         public UIElement[] GetUserControls()
         {
-            return userPanel.Children.Cast<UIElement>().Select(element => element).ToArray();
+            return userPanel.Children.Cast<UIElement>().ToArray();
         }
     }
 

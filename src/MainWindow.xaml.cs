@@ -22,7 +22,7 @@ namespace PostPros
         /// </summary>
         public static Canvas Canvas { get { return Root.canvas; } }
 
-        public new DrawingBrush CanvasBackgroundBrush { get; set; }
+        public DrawingBrush CanvasBackgroundBrush { get; set; }
 
         public static MainWindow Root { get; private set; }
 
@@ -274,11 +274,8 @@ namespace PostPros
                 lab.Tag = catLabels.Count;
                 lab.MouseEnter += toolCategoryLabelMouseEnter;
                 lab.MouseLeave += toolCategoryLabelMouseLeave;
-                // A per-iteration copy, because under C# 4 a foreach variable captured by a lambda
-                // is shared by all iterations.
-                ToolCategory catCopyToFixDotNet4Point0 = cat;
                 lab.MouseDown += (s, ev) => {
-                    showCategory(catCopyToFixDotNet4Point0);
+                    showCategory(cat);
 
                     int last = selectedCategoryIndex;
                     selectedCategoryIndex = (int)(s as Control).Tag;
@@ -310,9 +307,7 @@ namespace PostPros
                 };
                 lab.MouseEnter += toolLabelMouseEnter;
                 lab.MouseLeave += toolLabelMouseLeave;
-                // A per-iteration copy so each label's click handler runs its own tool.
-                Tool toolCopyToFixDotNet4Point0 = tool;
-                lab.MouseDown += (s, ev) => { toolCopyToFixDotNet4Point0.Action.Invoke(); };
+                lab.MouseDown += (s, ev) => { tool.Action.Invoke(); };
                 toolPanel.Children.Add(lab);
             }
         }

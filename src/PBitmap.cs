@@ -114,7 +114,7 @@ namespace PostPros
             System.Drawing.Bitmap ret = new System.Drawing.Bitmap(bmp.Width, bmp.Height);
             for (int x = 0; x < bmp.Width; x++)
                 for (int y = 0; y < bmp.Height; y++)
-                    ret.SetPixel(x, y, (System.Drawing.Color)(bmp.Channels == PBmpType.MultiChannel ? bmp.MultiChannel[x, y] : new PColor(1, bmp.MonoChannel[x, y], bmp.MonoChannel[x, y], bmp.MonoChannel[x, y])));
+                    ret.SetPixel(x, y, bmp.Channels == PBmpType.MultiChannel ? bmp.MultiChannel[x, y] : new PColor(1, bmp.MonoChannel[x, y], bmp.MonoChannel[x, y], bmp.MonoChannel[x, y]));
             return ret;
         }
     }

@@ -11,10 +11,10 @@ namespace PostPros
     public struct PColor
     {
         byte r, g, b, a;
-        public float R { get { return r / (float)255; } set { r = (byte)(value * 255); } }
-        public float G { get { return g / (float)255; } set { g = (byte)(value * 255); } }
-        public float B { get { return b / (float)255; } set { b = (byte)(value * 255); } }
-        public float A { get { return a / (float)255; } set { a = (byte)(value * 255); } }
+        public float R { get { return r / 255f; } set { r = (byte)(value * 255); } }
+        public float G { get { return g / 255f; } set { g = (byte)(value * 255); } }
+        public float B { get { return b / 255f; } set { b = (byte)(value * 255); } }
+        public float A { get { return a / 255f; } set { a = (byte)(value * 255); } }
 
         /// <summary>
         /// Arguments run alpha first, like FromArgb, not in the R, G, B, A order of the properties.
@@ -72,7 +72,7 @@ namespace PostPros
         /// </summary>
         public static PColor operator +(PColor c1, PColor c2)
         {
-            return new PColor(Math.Min((float)(c1.A + c2.A), 1f), Math.Min((float)(c1.R + c2.R), 1f), Math.Min((float)(c1.G + c2.G), 1f), Math.Min((float)(c1.B + c2.B), 1f));
+            return new PColor(Math.Min(c1.A + c2.A, 1f), Math.Min(c1.R + c2.R, 1f), Math.Min(c1.G + c2.G, 1f), Math.Min(c1.B + c2.B, 1f));
         }
 
         /// <summary>
@@ -80,7 +80,7 @@ namespace PostPros
         /// </summary>
         public static PColor operator -(PColor c1, PColor c2)
         {
-            return new PColor(Math.Max((float)(c1.A - c2.A), 0f), Math.Max((float)(c1.R - c2.R), 0f), Math.Max((float)(c1.G - c2.G), 0f), Math.Max((float)(c1.B - c2.B), 0f));
+            return new PColor(Math.Max(c1.A - c2.A, 0f), Math.Max(c1.R - c2.R, 0f), Math.Max(c1.G - c2.G, 0f), Math.Max(c1.B - c2.B, 0f));
         }
 
         /// <summary>

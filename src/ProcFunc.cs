@@ -139,9 +139,9 @@ namespace PostPros
                         {
                             // Converts the WPF color to a PColor so the option keeps the P-type
                             // that Process passes on.
-                            var color = (PostPros.PColor)colorPicker.SelectedColor;
+                            var color = (PColor)colorPicker.SelectedColor;
                             funcInstance.Options["color"] = color;
-                            colorLabel.Background = new System.Windows.Media.SolidColorBrush((System.Windows.Media.Color)color);
+                            colorLabel.Background = new System.Windows.Media.SolidColorBrush(color);
                         };
                     colorLabel.MouseDown += (s, e) =>
                         {
@@ -193,7 +193,7 @@ namespace PostPros
                     // are copied and the loaded image disposed, so the file is not left locked.
                     PBitmap bitmap;
                     using (System.Drawing.Image file = System.Drawing.Image.FromFile((string)options["filename"]))
-                        bitmap = (PBitmap)(System.Drawing.Bitmap)file;
+                        bitmap = (System.Drawing.Bitmap)file;
                     output["Image"].Data = bitmap;
                     // Sizes go out as float, because Number ports carry floats everywhere (Fill
                     // Image casts them back through float).
@@ -304,7 +304,7 @@ namespace PostPros
                     // The image is written on every run of the graph, not only when Save is
                     // clicked. The format follows the default of the System.Drawing Save overload
                     // with no format argument.
-                    using (System.Drawing.Bitmap bitmap = (System.Drawing.Bitmap)(PBitmap)input["Image"].Data)
+                    using (System.Drawing.Bitmap bitmap = (PBitmap)input["Image"].Data)
                         bitmap.Save((string)options["filename"]);
                 },
                 createControlsFunc: (funcInstance) =>
@@ -379,10 +379,10 @@ namespace PostPros
                         // A color input is shown as a 1x1 image. Nearest-neighbour scaling on the
                         // Image control then stretches it to a flat swatch.
                         bitmap = new System.Drawing.Bitmap(1, 1);
-                        bitmap.SetPixel(0, 0, (System.Drawing.Color)(PColor)input["Input"].Data);
+                        bitmap.SetPixel(0, 0, (PColor)input["Input"].Data);
                     }
                     else
-                        bitmap = (System.Drawing.Bitmap)(PBitmap)input["Input"].Data;
+                        bitmap = (PBitmap)input["Input"].Data;
 
                     MemoryStream memStream = new MemoryStream();
                     // The bitmap goes through a PNG stream because WPF's BitmapImage can't take a
