@@ -1,9 +1,9 @@
 namespace PostPros
 {
     ///<summary>
-    ///The different types of PBmp tiles created by the game.
-    ///MonoChannel - A single channel (IE normal maps).
-    ///MultiChannel - Supports multi channel (IE Diffuse textures).
+    ///The channel layouts a PBitmap can hold.
+    ///MonoChannel - A single channel (one grey value a pixel).
+    ///MultiChannel - R, G, B and A channels (one colour a pixel).
     ///</summary>
     public enum PBmpType
     {

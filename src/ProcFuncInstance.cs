@@ -27,12 +27,12 @@ namespace PostPros
             // defaults.
             Options = new Dictionary<string, object>(func.DefaultOptions);
 
-            foreach (string node in func.Input.Select(node => node.Key))
+            foreach (string node in func.Input.Keys)
             {
                 Input.Add(node, new Node(this, node, func.Input[node]));
             }
             Dictionary<string, NodeType> outNodes = func.Output;
-            foreach (string node in outNodes.Select(node => node.Key))
+            foreach (string node in outNodes.Keys)
             {
                 Output.Add(node, new Node(this, node, outNodes[node]));
             }
